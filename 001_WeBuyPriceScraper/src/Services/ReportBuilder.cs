@@ -1,4 +1,7 @@
+using System.Globalization;
 using ClosedXML.Excel;
+using CsvHelper;
+using CsvHelper.Configuration;
 using WeBuyPriceScraper.Models;
 using WeBuyPriceScraper.Options;
 
@@ -37,6 +40,35 @@ public sealed class ReportBuilder
         var path = Path.Combine(OutputDirectory, $"InitStock_{DateTime.Now:yyyyMMdd_HHmmss}.xlsx");
         workbook.SaveAs(path);
         return path;
+    }
+
+    /// <summary>
+    /// Writes epos_import_{yyyyMMdd_HHmmss}.csv, one EPOS row a product with the shop's prices and
+    /// no header. A new product keeps the default part number. Returns its path.
+    /// </summary>
+    public string WriteEposCsv(IEnumerable<PricedProduct> products)
+    {
+        var path = Path.Combine(OutputDirectory, $"epos_import_{DateTime.Now:yyyyMMdd_HHmmss}.csv");
+        using var writer = new StreamWriter(path);
+        using var csv = new CsvWriter(writer, new CsvConfiguration(CultureInfo.InvariantCulture) { HasHeaderRecord = false });
+        csv.WriteRecords(products.Select(ToEposRow));
+        return path;
+    }
+
+    private static EposCsvModel ToEposRow(PricedProduct product)
+    {
+        var row = new EposCsvModel
+        {
+            WeBuyProdCode = product.Source.BoxId,
+            ProductDesc = product.Source.BoxName,
+            Platform = product.Source.CategoryFriendlyName,
+            Sell = product.OurSellPrice.ToString("0.00", CultureInfo.InvariantCulture),
+            Cash = product.OurCashPrice.ToString("0.00", CultureInfo.InvariantCulture),
+            Voucher = product.OurVoucherPrice.ToString("0.00", CultureInfo.InvariantCulture),
+        };
+        if (product.Existing is not null)
+            row.PartNumber = product.Existing.Code;
+        return row;
     }
 
     private static void AddSheet(XLWorkbook workbook, string name, object[] header, IEnumerable<object[]> rows)
