@@ -7,7 +7,7 @@ namespace WeBuyPriceScraper.Services;
 public static class LicenseService
 {
     public static Task<LicenseResult> ValidateAsync() =>
-        Task.FromResult(new LicenseResult(false, "This build has no licence check; the stand-in refuses every start."));
+        Task.FromResult(new LicenseResult(false, "Licence check stand-in: the vendor's check is not part of this source, so every start is refused."));
 }
 
 public sealed record LicenseResult(bool IsValid, string? Message);
