@@ -30,6 +30,7 @@ namespace WeBuyPriceScraper.App
                     MessageBoxImage.Information);
                 
                 // Clean up and exit
+                _instanceMutex.Dispose();
                 _instanceMutex = null;
                 this.Shutdown();
                 return;

@@ -290,7 +290,10 @@ public partial class MainWindow : Window
 
     private void AutoRunCheckBox_Changed(object sender, RoutedEventArgs e)
     {
-        SaveAutoRunSettings();
+        // LoadAutoRunSettings checks the box before it selects the saved interval, so saving is
+        // skipped until loaded, as in IntervalComboBox_SelectionChanged.
+        if (IsLoaded)
+            SaveAutoRunSettings();
         if (autoRunCheckBox.IsChecked ?? false)
             StartAutoRunTimer();
         else
@@ -472,7 +475,8 @@ public partial class MainWindow : Window
 
     private async void StockCountButton_Click(object sender, RoutedEventArgs e)
     {
-        var mdbPath = mdbPathTextBox.Text;
+        // A saved path may be relative to the application folder, as in LoadMdbPath.
+        var mdbPath = string.IsNullOrEmpty(mdbPathTextBox.Text) ? string.Empty : Path.GetFullPath(mdbPathTextBox.Text, _root);
         if (string.IsNullOrEmpty(mdbPath) || !File.Exists(mdbPath))
         {
             MessageBox.Show(AppLabels.LogStockMdbMissingRun, AppLabels.WindowSelectMdbTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -499,7 +503,6 @@ public partial class MainWindow : Window
 
             var viewer = new StockImportWindow(mdbPath, _root, items) { Owner = this };
             viewer.ShowDialog();
-            SetStatus(AppLabels.StatusDotReady, "#8c939b");
         }
         catch (Exception ex)
         {
@@ -509,6 +512,7 @@ public partial class MainWindow : Window
         finally
         {
             stockCountButton.IsEnabled = true;
+            SetStatus(AppLabels.StatusDotReady, "#8c939b");
         }
     }
 
