@@ -2,14 +2,14 @@ using System.Windows;
 
 namespace WeBuyPriceScraper.App
 {
-    public partial class App : global::System.Windows.Application
+    public partial class App : Application
     {
         /// <summary>
         /// The name has no Global\ prefix, so the lock only covers copies started in the same
         /// Windows session.
         /// </summary>
         private const string MutexName = "WeBuyPriceScraper_SingleInstance_Mutex";
-        private global::System.Threading.Mutex? _instanceMutex = null;
+        private System.Threading.Mutex? _instanceMutex;
 
         protected override void OnStartup(StartupEventArgs e)
         {
