@@ -74,34 +74,24 @@ namespace StockImport.Views
 
             private string conditionText;
 
-            private readonly string barcode;
-
-            private readonly string description;
-
-            private readonly string platform;
-
-            private readonly decimal sellPrice;
-
-            private int status;
-
             public ScanRow(StockEntry entry)
             {
-                barcode = entry.Barcode;
-                description = entry.Description;
-                platform = entry.Platform;
-                sellPrice = entry.SellPrice;
+                Barcode = entry.Barcode;
+                Description = entry.Description;
+                Platform = entry.Platform;
+                SellPrice = entry.SellPrice;
                 conditionText = entry.ConditionText;
                 Status = entry.Status;
                 quantity = entry.Quantity;
             }
 
-            public string Barcode => barcode;
+            public string Barcode { get; }
 
-            public string Description => description;
+            public string Description { get; }
 
-            public string Platform => platform;
+            public string Platform { get; }
 
-            public decimal SellPrice => sellPrice;
+            public decimal SellPrice { get; }
 
             public string ConditionText
             {
@@ -116,11 +106,7 @@ namespace StockImport.Views
                 }
             }
 
-            public int Status
-            {
-                get => status;
-                set => status = value;
-            }
+            public int Status { get; set; }
 
             public int Quantity
             {
@@ -142,7 +128,7 @@ namespace StockImport.Views
             /// </summary>
             public decimal TotalValue => Quantity * SellPrice;
 
-            public event PropertyChangedEventHandler PropertyChanged;
+            public event PropertyChangedEventHandler? PropertyChanged;
         }
 
         public StockImportWindow(string stockFilePath, string settingsPath, IReadOnlyDictionary<string, InventoryItem> inventory)
@@ -152,7 +138,7 @@ namespace StockImport.Views
             this.settingsPath = settingsPath;
             this.inventory = inventory;
             ResultsGrid.ItemsSource = rows;
-            base.Loaded += new RoutedEventHandler(Window_Loaded);
+            Loaded += Window_Loaded;
         }
 
         /// <summary>
@@ -241,7 +227,6 @@ namespace StockImport.Views
             {
                 // Entries are keyed by barcode alone, not by barcode and condition, so toggling
                 // the mode never splits an item into separate rows.
-                int status = currentStatus;
                 if (entries.TryGetValue(barcode, out var entry))
                 {
                     entry.Quantity++;
@@ -249,7 +234,7 @@ namespace StockImport.Views
                     // one entry always carries the condition of its latest scan. For example,
                     // scanning a barcode twice in mode 2 and once in mode 1 gives quantity 3, all
                     // recorded under mode 1.
-                    entry.Status = status;
+                    entry.Status = currentStatus;
                     UpdateRow(barcode, entry.Quantity, entry.ConditionText);
                     DetailText.Text = item.Name + StringTable.GetString54() + entry.ConditionText + StringTable.GetString55() + entry.Quantity + StringTable.GetString56();
                 }
@@ -262,7 +247,7 @@ namespace StockImport.Views
                         Description = item.Name,
                         Platform = item.Platform,
                         SellPrice = item.SellPrice,
-                        Status = status,
+                        Status = currentStatus,
                         Quantity = 1
                     };
                     entries[barcode] = newEntry;
@@ -413,12 +398,10 @@ namespace StockImport.Views
                 // The backup is made before the stock update on the worker thread, so if
                 // UpdateStockQuantities throws, the backup file already exists and the catch below
                 // reports the failure; the report is only written after a successful update.
-                var (backupPath, updatedCount, reportPath) = await Task.Run(delegate
+                var (backupPath, updatedCount, reportPath) = await Task.Run(() =>
                 {
                     string backup = GamebaseUpdateService.CreateBackup(stockFile);
-                    int updated = GamebaseUpdateService.UpdateStockQuantities(stockFile, matches, delegate
-                    {
-                    });
+                    int updated = GamebaseUpdateService.UpdateStockQuantities(stockFile, matches, _ => { });
                     ReportBuilder reportBuilder = new ReportBuilder(AppOptions.Load(settings).Paths, settings);
                     StockImportResult stockImportResult = new StockImportResult
                     {
@@ -489,7 +472,7 @@ namespace StockImport.Views
                 }).ToList();
                 int totalScanned = scannedCount;
                 string settings = settingsPath;
-                string reportPath = await Task.Run(delegate
+                string reportPath = await Task.Run(() =>
                 {
                     ReportBuilder reportBuilder = new ReportBuilder(AppOptions.Load(settings).Paths, settings);
                     return reportBuilder.WriteStockImportExcel(new StockImportResult
