@@ -44,7 +44,6 @@ public static class AppLabels
 
     public const string LogsFolderName = "Logs";
     public const string LogFilePrefix = "run_";
-    /// <summary>CleanOldLogFiles keeps only *.md files, so this must stay ".md".</summary>
     public const string LogFileExtension = ".md";
     /// <summary>Log file names sort by time, which CleanOldLogFiles relies on.</summary>
     public const string LogFileTimestampFormat = "yyyyMMdd_HHmmss";

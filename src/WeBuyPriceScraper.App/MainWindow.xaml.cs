@@ -7,10 +7,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Windows.Forms;
 using StockImport.Views;
 using WeBuyPriceScraper.Models;
+using WeBuyPriceScraper.Options;
 using WeBuyPriceScraper.Services;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
@@ -110,7 +112,7 @@ public partial class MainWindow : Window
     {
         try
         {
-            var options = WeBuyPriceScraper.Options.AppOptions.Load(_root);
+            var options = AppOptions.Load(_root);
             var savedPath = options.Paths.MdbFile;
             if (!string.IsNullOrEmpty(savedPath))
             {
@@ -142,7 +144,7 @@ public partial class MainWindow : Window
     {
         try
         {
-            var options = WeBuyPriceScraper.Options.AppOptions.Load(_root);
+            var options = AppOptions.Load(_root);
             options.Paths.MdbFile = path;
             options.Save(_root);
         }
@@ -156,7 +158,7 @@ public partial class MainWindow : Window
     {
         try
         {
-            var options = WeBuyPriceScraper.Options.AppOptions.Load(_root);
+            var options = AppOptions.Load(_root);
             autoRunCheckBox.IsChecked = options.AutoRun.Enabled;
             
             // Only a Tag that parses as an int can match. If no item equals the saved interval,
@@ -185,7 +187,7 @@ public partial class MainWindow : Window
         {
             // Settings are reloaded before saving so that other sections written elsewhere are
             // kept.
-            var options = WeBuyPriceScraper.Options.AppOptions.Load(_root);
+            var options = AppOptions.Load(_root);
             options.AutoRun.Enabled = autoRunCheckBox.IsChecked ?? false;
             options.AutoRun.IntervalMinutes = GetSelectedIntervalMinutes();
             options.Save(_root);
@@ -338,36 +340,36 @@ public partial class MainWindow : Window
     /// The icon is drawn in code as a 64×64 bitmap at 96 DPI, so no image file is needed for the
     /// window icon.
     /// </summary>
-    private static System.Windows.Media.Imaging.BitmapSource CreateAppIcon()
+    private static BitmapSource CreateAppIcon()
     {
-        var drawingVisual = new System.Windows.Media.DrawingVisual();
+        var drawingVisual = new DrawingVisual();
         using (var drawingContext = drawingVisual.RenderOpen())
         {
             drawingContext.DrawRoundedRectangle(
-                new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0xA5, 0x2A, 0x2A)),
+                new SolidColorBrush(Color.FromRgb(0xA5, 0x2A, 0x2A)),
                 null,
-                new System.Windows.Rect(0, 0, 64, 64),
+                new Rect(0, 0, 64, 64),
                 4, 4);
             
             drawingContext.DrawRectangle(
-                new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0x1E, 0x3A, 0x5F)),
+                new SolidColorBrush(Color.FromRgb(0x1E, 0x3A, 0x5F)),
                 null,
-                new System.Windows.Rect(8, 8, 48, 16));
+                new Rect(8, 8, 48, 16));
             
             drawingContext.DrawRectangle(
-                System.Windows.Media.Brushes.White,
+                Brushes.White,
                 null,
-                new System.Windows.Rect(42, 8, 14, 16));
+                new Rect(42, 8, 14, 16));
             
             drawingContext.DrawRoundedRectangle(
-                new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0x1E, 0x3A, 0x5F)),
+                new SolidColorBrush(Color.FromRgb(0x1E, 0x3A, 0x5F)),
                 null,
-                new System.Windows.Rect(12, 32, 40, 26),
+                new Rect(12, 32, 40, 26),
                 2, 2);
         }
 
-        var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(
-            64, 64, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
+        var bitmap = new RenderTargetBitmap(
+            64, 64, 96, 96, PixelFormats.Pbgra32);
         bitmap.Render(drawingVisual);
 
         return bitmap;
@@ -525,7 +527,7 @@ public partial class MainWindow : Window
     {
         try
         {
-            var options = WeBuyPriceScraper.Options.AppOptions.Load(_root);
+            var options = AppOptions.Load(_root);
             var outputDir = options.Paths.GetAbsolute(_root, options.Paths.OutputDirectory);
             if (Directory.Exists(outputDir))
             {
@@ -596,7 +598,7 @@ public partial class MainWindow : Window
         statusText.Text = text;
         // colorHex must be a string ColorConverter accepts, such as "#f2a541". Anything else
         // throws here.
-        statusIndicator.Fill = new SolidColorBrush((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(colorHex));
+        statusIndicator.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(colorHex));
     }
 
     private void Log(string message)
@@ -650,7 +652,7 @@ public partial class MainWindow : Window
         {
             // Only files with the prefix and a .md extension are considered. Sorting is by full
             // path string, not by file date.
-            var logFiles = Directory.GetFiles(logsDir, AppLabels.LogFilePrefix + "*.md")
+            var logFiles = Directory.GetFiles(logsDir, AppLabels.LogFilePrefix + "*" + AppLabels.LogFileExtension)
                 .OrderByDescending(f => f)
                 .Skip(keepCount)
                 .ToList();
