@@ -478,7 +478,7 @@ public partial class MainWindow : Window
     private async void StockCountButton_Click(object sender, RoutedEventArgs e)
     {
         // A saved path may be relative to the application folder, as in LoadMdbPath.
-        var mdbPath = string.IsNullOrEmpty(mdbPathTextBox.Text) ? string.Empty : Path.GetFullPath(mdbPathTextBox.Text, _root);
+        var mdbPath = string.IsNullOrEmpty(mdbPathTextBox.Text) ? string.Empty : new PathsOptions().GetAbsolute(_root, mdbPathTextBox.Text);
         if (string.IsNullOrEmpty(mdbPath) || !File.Exists(mdbPath))
         {
             MessageBox.Show(AppLabels.LogStockMdbMissingRun, AppLabels.WindowSelectMdbTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
